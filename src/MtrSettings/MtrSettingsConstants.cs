@@ -22,4 +22,23 @@ public class MtrSettingsConstants
     public const string EnableAudioServiceKey = "EnableAudioService";
     public const string E70DevicePid = "92a1";
     public const string EnableSnapshotKey = "EnableSnapshot";
+    // IXVEVO.ConsoleControl.plugin registry key holding the Enable* values
+    public const string HPCCPluginRegistryKey = @"SOFTWARE\IXVEVO\ConsoleControl";
+    public const string UninstallRegistryKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
+    public const string DisplayNameKey = "DisplayName";
+    public const string DisplayVersionKey = "DisplayVersion";
+    public const string AudioServiceInstallKeyDisplayName = "IXVEVO E70 Audio Service";
+    // E70 audio service Windows service and its start types
+    public const string AudioServiceName = "IXVEVOAudioService";
+    public const string AudioServiceRegistryKey = @"SYSTEM\CurrentControlSet\Services\" + AudioServiceName;
+    public const string ServiceStartKey = "Start";
+    public const int ServiceStartAutomatic = 2;
+    public const int ServiceStartDisabled = 4;
+    // a Teams Room logs on as Skype
+    public const string WinlogonRegistryKey = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Winlogon";
+    public const string DefaultUserNameKey = "DefaultUserName";
+    public const string MTRUserName = "Skype";
+    public const string LogonUIRegistryKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Authentication\LogonUI";
+    public const string LastLoggedOnDisplayNameKey = "LastLoggedOnDisplayName";
+    public const int AudioServicePollIntervalMs = 500;
 }

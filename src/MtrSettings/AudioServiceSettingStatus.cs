@@ -1,0 +1,9 @@
+namespace LensControlService.MtrSettings;
+
+public enum AudioServiceSettingStatus
+{
+    AudioServiceReady,
+    AudioServiceNotInstalled,
+    AudioServiceNotConfigured,
+    AudioServiceNotMicrosoftTeamsRoom
+}
