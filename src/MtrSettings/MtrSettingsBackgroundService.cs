@@ -81,7 +81,7 @@ public sealed class MtrSettingsBackgroundService : EventHandlingBackgroundServic
         }
         catch (Exception ex)
         {
-            logger.LogError(ex, "Error updating MTR setting {SettingupdaterequestedName}", settingUpdateRequested.Name);
+            logger.LogError(ex, "Error updating MTR setting {SettingName}", settingUpdateRequested.Name);
             subscription.Publish(new MtrSettingUpdated { Name = settingUpdateRequested.Name, Status = false, ErrorDesc = ex.Message });
         }
 
