@@ -99,10 +99,10 @@ public sealed class MtrSettingsBackgroundService : EventHandlingBackgroundServic
         OnE70AttachedChange(attached.Properties);
     }
 
-    private void HandleDeviceDetached(DeviceDetached detatched)
+    private void HandleDeviceDetached(DeviceDetached detached)
     {
-        attachedPidsById.TryRemove(detatched.Properties.DeviceId, out _);
-        OnE70AttachedChange(detatched.Properties);
+        attachedPidsById.TryRemove(detached.Properties.DeviceId, out _);
+        OnE70AttachedChange(detached.Properties);
     }
 
     private bool IsE70Attached()
